@@ -15,7 +15,7 @@ namespace BowSecondaryMultishot
         private static void Prefix(Attack __instance, out BurstState __state)
         {
             __state = null;
-            HarmonyLib.Traverse traverse = HarmonyLib.Traverse.Create(__instance);
+            Traverse traverse = Traverse.Create(__instance);
             Player attacker = traverse.Field("m_character").GetValue<Humanoid>() as Player;
             if (attacker == null || attacker != Player.m_localPlayer)
             {
