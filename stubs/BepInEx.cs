@@ -12,16 +12,13 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
+        // Only the GUID is read, to name the config file; the name and version are for the loader's log.
         public BepInPlugin(string guid, string name, string version)
         {
             GUID = guid;
-            Name = name;
-            Version = version;
         }
 
         public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
